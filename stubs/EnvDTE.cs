@@ -67,8 +67,6 @@ namespace EnvDTE
         /// </summary>
         public Project AddFromTemplate(string fileName, string destination, string projectName, bool exclusive)
         {
-            if (exclusive)
-                Projects.Clear();
             TemplatePath = fileName;
             return new WebProject(this, Path.Combine(destination, projectName + ".csproj"), "http://localhost:" + ports.Next(1024, 65536));
         }
