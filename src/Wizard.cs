@@ -84,10 +84,10 @@ namespace BingMapsPluginWizard
             string projPath = this.project.FileName;
 
             //Construct a destination path where the new web project will be created. 
-            string webProjectName = System.IO.Path.ChangeExtension(Path.GetFileName(projPath), ".Web");
+            string webProjectName = Path.ChangeExtension(Path.GetFileName(projPath), ".Web");
             // Places the web project beside the client folder, one level above the project
             // directory. For example, C:\S\Map\Map.csproj gives C:\S\Map.Web.
-            string webProjFile = System.IO.Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(projPath)), webProjectName);
+            string webProjFile = Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(projPath)), webProjectName);
 
             // Since we have never created a web project, create one and link it to the silverlight project
             dte.Solution.AddFromTemplate(GetWebProjectTemplatePath(), webProjFile, webProjectName, false);
@@ -173,8 +173,7 @@ namespace BingMapsPluginWizard
 
             // The template is looked up only under the 1033 locale folder of the project template
             // cache. If the cache root comes back empty, this becomes a relative path.
-            string path = Path.Combine(cacheDir, "CSharp\\Silverlight\\1033\\BingMapsPluginWebTemplate.zip\\BingMapsPluginWebTemplate.vstemplate");
-            return path;
+            return Path.Combine(cacheDir, "CSharp\\Silverlight\\1033\\BingMapsPluginWebTemplate.zip\\BingMapsPluginWebTemplate.vstemplate");
         }
 
         /// <summary>
