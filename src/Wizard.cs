@@ -87,13 +87,13 @@ namespace BingMapsPluginWizard
             string webProjectName = Path.ChangeExtension(Path.GetFileName(projPath), ".Web");
             // Places the web project beside the client folder, one level above the project
             // directory. For example, C:\S\Map\Map.csproj gives C:\S\Map.Web.
-            string webProjFile = Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(projPath)), webProjectName);
+            string webProjDir = Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(projPath)), webProjectName);
 
             // Since we have never created a web project, create one and link it to the silverlight project
-            dte.Solution.AddFromTemplate(GetWebProjectTemplatePath(), webProjFile, webProjectName, false);
+            dte.Solution.AddFromTemplate(GetWebProjectTemplatePath(), webProjDir, webProjectName, false);
 
             // At this point the UniqueName of the web project will have been changed (final name), let us grab that
-            Project webProject = Util.GetMatchingProject(serviceProvider, webProjFile, webProjectName);
+            Project webProject = Util.GetMatchingProject(serviceProvider, webProjDir, webProjectName);
 
             // Since we just added this project to the solution, it is assumed the user will want to start this up, so we set it as
             // a startup project
